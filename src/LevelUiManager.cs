@@ -169,14 +169,16 @@ public class LevelUiManager : MonoBehaviour
 
 	private void HandleAvatar ()
 	{
+		Avatar.transform.DOKill();
+		Avatar.transform.localScale = Vector3.one;
 		if (FacebookWrapper.IsLoggedIn())
 		{
 			if (Status == LevelStatus.Active)
 			{
 				Avatar.SetActive(true);
 				ProfileImage.texture = GameManager.Instance.FacebookProfilePicture;
-				// A Yoyo loop of -1 pulses the avatar with no end. Calling HandleUi again adds
-				// another tween on the same transform.
+				// A Yoyo loop of -1 pulses the avatar with no end. Calling HandleUi again first
+				// kills the earlier tween (top of this method).
 				Avatar.transform.DOScale(1.1f, 1).SetLoops(-1, LoopType.Yoyo);
 			}
 			else

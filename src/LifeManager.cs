@@ -159,10 +159,10 @@ public class LifeManager : MonoBehaviour
 			}
 			else if (duration >= mOneLifeRecoveryTime)
 			{
-				AddLife((int) duration / (int) mOneLifeRecoveryTime);
-				// For example, 4000 s away with 1800 s per life adds 2 lives and takes the 400 s
-				// remainder off the running timer. The casts to int drop fractions.
-				GameManager.Instance.LifeTimer -= (int) duration % (int) mOneLifeRecoveryTime;
+				AddLife(1 + (int) ((duration - GameManager.Instance.LifeTimer) / mOneLifeRecoveryTime));
+				// For example, 3500 s away with 100 s left and 1800 s per life adds 2 lives and
+				// leaves 200 s: the timer's end, then one more life per full period.
+				GameManager.Instance.LifeTimer = mOneLifeRecoveryTime - (duration - GameManager.Instance.LifeTimer) % mOneLifeRecoveryTime;
 			}
 			else
 			{

@@ -394,7 +394,7 @@ namespace dortatia
             {
                 barValue = (float)(score - star2Score) / (star3Score - star2Score) * 0.3f + 0.6f;                
             }
-            else if(score > star1Score)
+            else if(score >= star1Score)
             {
                 barValue = (float)(score - star1Score) / (star2Score - star1Score) * 0.3f + 0.3f;
             }
