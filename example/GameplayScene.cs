@@ -80,6 +80,7 @@ public static class GameplayScene
         for (var i = 1; i <= 3; i++)
         {
             var step = Scenes.Ui("Tutorial Step " + i, gameUI.transform);
+            step.AddComponent<Text>().text = "Step " + i;
             Scenes.Button("Tutorial", step.transform, tutorial.TutorialButtonOnClick);
             tutorial.steps.Add(step);
         }

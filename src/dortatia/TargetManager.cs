@@ -107,11 +107,11 @@ namespace dortatia
             yield return new WaitForSeconds(0.3f);
         }
 
-        // A lost level costs a life (none while lives are unlimited) and starts its recovery.
+        // A lost level costs a life and starts its recovery.
         public void processLose()
         {
             GameManager gm = GameManager.Instance;
-            if (Utility.IsLifeUnlimited() || gm.LifeCount <= 0)
+            if (gm.LifeCount <= 0)
                 return;
             gm.LifeCount--;
             PlayerPrefs.SetInt(ResourcePrefab.PrefsLifeCount, gm.LifeCount);

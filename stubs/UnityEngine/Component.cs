@@ -35,11 +35,6 @@ namespace UnityEngine
             return c;
         }
 
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null) routine.done = true;
-        }
-
         public void StopAllCoroutines() => Player.routines.ForEach(c => c.done |= (object)c.owner == this);
 
         public void Invoke(string methodName, float time)

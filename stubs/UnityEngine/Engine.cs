@@ -15,7 +15,6 @@ namespace UnityEngine
         public static float deltaTime => (float)(Player.Step * timeScale);
         public static float time => (float)now;
         public static float realtimeSinceStartup => (float)real;
-        public static int frameCount => frame;
     }
 
     public static class Application
@@ -46,7 +45,7 @@ namespace UnityEngine
         public static void LogError(object message) => Console.WriteLine("Error: " + message);
     }
 
-    public enum KeyCode { None = 0, Backspace = 8, Return = 13, Escape = 27, Space = 32 }
+    public enum KeyCode { None = 0, Return = 13, Escape = 27, Space = 32 }
 
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
@@ -59,7 +58,7 @@ namespace UnityEngine
 
     public static class Input
     {
-        internal static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>();
+        internal static readonly HashSet<KeyCode> keys = new();
         internal static Vector3 mouse;
         internal static bool held, down, up;
 

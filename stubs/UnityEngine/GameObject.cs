@@ -6,7 +6,7 @@ namespace UnityEngine
 {
     public sealed class GameObject : Object
     {
-        internal readonly List<Component> components = new List<Component>();
+        internal readonly List<Component> components = new();
         internal bool active = true, asset, keep;
 
         public Transform transform { get; }
@@ -69,7 +69,7 @@ namespace UnityEngine
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
-            var found = new List<T>();
+            List<T> found = new();
             Collect(this, includeInactive, found);
             return found.ToArray();
         }

@@ -23,7 +23,6 @@ namespace UnityEngine
         public override int GetHashCode() => RuntimeHelpers.GetHashCode(this);
 
         public static void Destroy(Object obj, float t = 0f) => Player.Destroy(obj, t);
-        public static void DestroyImmediate(Object obj) => Player.Kill(obj);
 
         public static void DontDestroyOnLoad(Object target)
         {
@@ -39,7 +38,7 @@ namespace UnityEngine
 
         public static T[] FindObjectsOfType<T>() where T : Object
         {
-            var found = new List<T>();
+            List<T> found = new();
             foreach (var g in Player.objects)
                 if (g.activeInHierarchy && !g.IsAsset)
                     foreach (var c in g.components)

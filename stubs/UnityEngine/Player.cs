@@ -10,14 +10,14 @@ namespace UnityEngine
     public static class Player
     {
         internal const double Step = 1.0 / 60;
-        internal static readonly List<GameObject> objects = new List<GameObject>();
-        internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
-        internal static readonly List<Coroutine> routines = new List<Coroutine>();
-        internal static readonly List<Timer> timers = new List<Timer>();
-        internal static readonly List<AsyncOperation> loads = new List<AsyncOperation>();
-        static readonly List<(Object obj, double due)> doomed = new List<(Object, double)>();
-        static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
-        static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
+        internal static readonly List<GameObject> objects = new();
+        internal static readonly List<MonoBehaviour> behaviours = new();
+        internal static readonly List<Coroutine> routines = new();
+        internal static readonly List<Timer> timers = new();
+        internal static readonly List<AsyncOperation> loads = new();
+        static readonly List<(Object obj, double due)> doomed = new();
+        static readonly Dictionary<string, Action> scenes = new();
+        static readonly Dictionary<(Type, string, int), MethodInfo> methods = new();
         internal static string activeScene = "", pendingScene;
         internal static bool building;
 

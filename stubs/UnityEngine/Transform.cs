@@ -1,13 +1,12 @@
 // Stand-in for Unity's Transform and RectTransform (engine not rebuilt): point maths use position and scale only.
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Transform mParent;
-        internal readonly List<Transform> children = new List<Transform>();
+        internal readonly List<Transform> children = new();
 
         internal Transform() { }
 
@@ -20,7 +19,6 @@ namespace UnityEngine
         public Transform root => (object)mParent == null ? this : mParent.root;
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
-        public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
         public Vector3 lossyScale => (object)mParent == null ? localScale : Vector3.Scale(mParent.lossyScale, localScale);
 
