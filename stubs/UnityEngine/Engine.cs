@@ -15,6 +15,7 @@ namespace UnityEngine
         public static float deltaTime => (float)(Player.Step * timeScale);
         public static float time => (float)now;
         public static float realtimeSinceStartup => (float)real;
+        public static int frameCount => frame;
     }
 
     public static class Application

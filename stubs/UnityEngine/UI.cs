@@ -13,7 +13,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction call) => mCalls.Add(call);
         public void RemoveListener(UnityAction call) => mCalls.Remove(call);
         public void RemoveAllListeners() => mCalls.Clear();
-        internal UnityEvent Clone() { var e = new UnityEvent(); e.mCalls.AddRange(mCalls); return e; }
         public void Invoke()
         {
             foreach (UnityAction call in mCalls.ToArray())
