@@ -31,7 +31,7 @@ namespace dortatia
         }
 
         // A swap of two movable neighbours is a move when isValidMove takes it as a special
-        // combination or when it lines up 3 of a colour through either cell.
+        // combination or when it lines up 3 of a colour (or a 2x2 square) through either cell.
         private bool isMove(Board board, int r, int c, int r2, int c2)
         {
             if (!board.canMoveItem(r, c) || !board.canMoveItem(r2, c2))
@@ -61,12 +61,23 @@ namespace dortatia
             return (bomb.getSpecial() == Item.Special.COLORED_BOMB || bomb.getSpecial() == Item.Special.BOMB) && other.isFruit();
         }
 
-        // True when (r, c) lies in a run of 3 or more of its colour, in its row or its column.
+        // True when (r, c) lies in a run of 3 or more of its colour, in its row or its column, or
+        // in a 2x2 square of it (Board matches those too).
         private static bool makesLine(Board board, int r, int c)
         {
             if (!board.itemCanMatch(r, c))
             {
                 return false;
+            }
+            for (int dr = -1; dr <= 1; dr += 2)
+            {
+                for (int dc = -1; dc <= 1; dc += 2)
+                {
+                    if (board.itemCanMatch(r, c, r + dr, c) && board.itemCanMatch(r, c, r, c + dc) && board.itemCanMatch(r, c, r + dr, c + dc))
+                    {
+                        return true;
+                    }
+                }
             }
             return runLength(board, r, c, 0, 1) + runLength(board, r, c, 0, -1) >= 2 ||
                    runLength(board, r, c, 1, 0) + runLength(board, r, c, -1, 0) >= 2;
