@@ -13,14 +13,6 @@ namespace Rainbow
 			mEvents[eventName] = listeners + listener;
 		}
 
-		public void StopListening (string eventName, UnityAction listener)
-		{
-			if (mEvents.TryGetValue(eventName, out var listeners))
-			{
-				mEvents[eventName] = listeners - listener;
-			}
-		}
-
 		public void TriggerEvent (string eventName)
 		{
 			if (mEvents.TryGetValue(eventName, out var listeners) && listeners != null)

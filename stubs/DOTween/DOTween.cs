@@ -99,7 +99,6 @@ namespace DG.Tweening
             OnKill();
         }
 
-        public bool IsActive() => !killed;
 
         internal virtual void OnKill() { }
         internal virtual void Startup() { }

@@ -59,7 +59,6 @@ namespace Facebook.Unity
             Player.Resetting += () => { sInitialized = false; sLoggedOut = false; };
         }
 
-        public static bool IsInitialized => sInitialized;
 
         public static bool IsLoggedIn => sInitialized && !sLoggedOut && File.Exists(AccountFile);
 

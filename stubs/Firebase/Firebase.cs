@@ -62,11 +62,6 @@ namespace Firebase.Database
         public static FirebaseDatabase DefaultInstance { get; } = new FirebaseDatabase();
 
         public DatabaseReference RootReference => new DatabaseReference("");
-
-        public DatabaseReference GetReference(string path)
-        {
-            return RootReference.Child(path);
-        }
     }
 
     public class DatabaseReference

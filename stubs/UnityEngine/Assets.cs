@@ -24,7 +24,6 @@ namespace UnityEngine
         public static int height { get; private set; }
         static Screen() { Clear(); Player.Resetting += Clear; }
         static void Clear() { width = 1080; height = 1920; }
-        public static void SetResolution(int w, int h, bool fullscreen) { width = w; height = h; }
     }
 
     public static class QualitySettings
@@ -35,7 +34,6 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float orthographicSize = 5f;
-        public bool orthographic = true;
         public static Camera main => FindObjectOfType<Camera>();
 
         float UnitsPerPixel => 2f * orthographicSize / Screen.height;
@@ -88,7 +86,6 @@ namespace UnityEngine
         public static void SetFloat(string key, float v) { Remove(key); S.floats[key] = v; }
         public static void SetString(string key, string v) { Remove(key); S.strings[key] = v; }
         public static bool HasKey(string key) => S.ints.ContainsKey(key) || S.floats.ContainsKey(key) || S.strings.ContainsKey(key);
-        public static void DeleteKey(string key) => Remove(key);
         public static void DeleteAll() { sStore = new Store(); }
 
         public static void Save()
@@ -186,8 +183,6 @@ namespace UnityEngine
 
         public Color[] GetPixels() => (Color[])mPixels.Clone();
         public void SetPixels(Color[] colors) => Array.Copy(colors, mPixels, mPixels.Length);
-        public Color GetPixel(int x, int y) => mPixels[y * width + x];
-        public void SetPixel(int x, int y, Color c) => mPixels[y * width + x] = c;
         public void Apply() { }
 
         public byte[] EncodeToPNG()
@@ -314,12 +309,8 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public float volume = 1f;
-        public bool loop, mute;
         public bool isPlaying { get; private set; }
         public void Play() { isPlaying = clip != null; }
-        public void PlayDelayed(float delay) => Play();
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }
-        public void Stop() { isPlaying = false; }
+        public void PlayOneShot(AudioClip clip) { }
     }
 }

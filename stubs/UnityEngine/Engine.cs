@@ -15,7 +15,6 @@ namespace UnityEngine
         public static float deltaTime => (float)(Player.Step * timeScale);
         public static float time => (float)now;
         public static float realtimeSinceStartup => (float)real;
-        public static int frameCount => frame;
     }
 
     public static class Application
@@ -42,7 +41,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Console.WriteLine(message);
-        public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
         public static void LogError(object message) => Console.WriteLine("Error: " + message);
     }
 
@@ -68,7 +66,6 @@ namespace UnityEngine
         public static Touch GetTouch(int index) => throw new ArgumentOutOfRangeException(nameof(index));
         public static Vector3 mousePosition => mouse;
         public static bool GetKeyDown(KeyCode key) => keys.Contains(key);
-        public static bool GetKey(KeyCode key) => keys.Contains(key);
         public static bool GetMouseButtonDown(int button) => button == 0 && down;
         public static bool GetMouseButton(int button) => button == 0 && held;
         public static bool GetMouseButtonUp(int button) => button == 0 && up;

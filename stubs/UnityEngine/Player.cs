@@ -46,8 +46,6 @@ namespace UnityEngine
             Input.held = pressed;
         }
 
-        // Sends OnApplicationPause(paused) to every behaviour.
-        public static void Pause(bool paused) => Broadcast("OnApplicationPause", paused);
 
         static void Broadcast(string message, params object[] args)
         {

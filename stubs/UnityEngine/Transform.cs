@@ -18,7 +18,6 @@ namespace UnityEngine
         public Transform parent { get => mParent; set => SetParent(value, true); }
         public Transform root => (object)mParent == null ? this : mParent.root;
         public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
 
         public Vector3 lossyScale => (object)mParent == null ? localScale : Vector3.Scale(mParent.lossyScale, localScale);
 
@@ -58,15 +57,6 @@ namespace UnityEngine
 
         public int GetSiblingIndex() => (object)mParent == null ? 0 : mParent.children.IndexOf(this);
 
-        public void SetSiblingIndex(int index)
-        {
-            if ((object)mParent == null) return;
-            var list = mParent.children;
-            list.Remove(this);
-            list.Insert(index < 0 ? 0 : index > list.Count ? list.Count : index, this);
-        }
-
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
         public Transform Find(string n)
         {

@@ -11,8 +11,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> mCalls = new List<UnityAction>();
         public void AddListener(UnityAction call) => mCalls.Add(call);
-        public void RemoveListener(UnityAction call) => mCalls.Remove(call);
-        public void RemoveAllListeners() => mCalls.Clear();
         public void Invoke()
         {
             foreach (UnityAction call in mCalls.ToArray())
@@ -36,8 +34,6 @@ namespace UnityEngine.UI
     public class Image : Graphic
     {
         public Sprite sprite;
-        float mFill = 1f;
-        public float fillAmount { get => mFill; set => mFill = Mathf.Clamp01(value); }
     }
 
     public class RawImage : Graphic
