@@ -20,10 +20,8 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width { get; private set; }
-        public static int height { get; private set; }
-        static Screen() { Clear(); Player.Resetting += Clear; }
-        static void Clear() { width = 1080; height = 1920; }
+        public static int width => 1080;
+        public static int height => 1920;
     }
 
     public static class QualitySettings
