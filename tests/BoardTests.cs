@@ -93,7 +93,7 @@ public class BoardTests : GameTest
     {
         // Five red triples already, and the swipe makes row 1's, beside both honey cells.
         var board = Level2("12o 13r 15r 24r 30rrr 35rrr 50rrr 54rrr 74rrr", false);
-        board.moves = 2;
+        (board.moves, board.score) = (2, 2500);
         Run("swipe 2 4 1 4", "wait 3");
         Assert.True(TargetManager.Instance.isCompleted());
         Assert.Contains("WinMessagePopup", Popups());
@@ -105,6 +105,9 @@ public class BoardTests : GameTest
         Assert.Single(Log.Split('\n'), l => l.Contains("Game Over"));
         Assert.Contains("Success: True, Score: ", Log);
         Assert.Contains("Move Left: 1,", Log);
+        // The win is kept: level 2 cleared with the two stars the board reached.
+        var saved = JsonUtility.FromJson<GameManager.PlayerData>(File.ReadAllText(GameManager.Instance.LocalDataFile()));
+        Assert.Equal((2, "0,2", 2), (saved.OpenLevel, string.Join(",", saved.LevelStars), board.currentStar));
     }
 
     [Fact]
@@ -274,6 +277,7 @@ public class BoardTests : GameTest
         Run("wait 0.6");
         Assert.Equal(value, board.starBar.value, 3);
         Assert.Equal(score >= 1500, board.star1.sprite == board.activeStar);
+        Assert.Equal(new[] { 1500, 3000, 5000 }.Count(s => score >= s), board.currentStar);
     }
 
     // At level 1's step 3 only (2,4)-(1,4) passes, either way round.

@@ -131,6 +131,24 @@ namespace Rainbow
 			return (level >= 1 && level <= mPlayerData.LevelStars.Count) ? mPlayerData.LevelStars[level - 1] : 0;
 		}
 
+		// Records a won level (its best stars, and the levels cleared), writes the local file and,
+		// when signed in, uploads it.
+		public void SaveLevelResult (int level, int star)
+		{
+			OpenLevel = Math.Max(OpenLevel, level);
+			while (mPlayerData.LevelStars.Count < level)
+			{
+				mPlayerData.LevelStars.Add(0);
+			}
+
+			mPlayerData.LevelStars[level - 1] = Math.Max(mPlayerData.LevelStars[level - 1], star);
+			SaveLocalData();
+			if (FacebookWrapper.IsLoggedIn())
+			{
+				StartCoroutine(FirebaseWrapper.SaveToDatabase());
+			}
+		}
+
 		public string DatabaseSessionId ()
 		{
 			return (SnapShot == null || SnapShot.Value == null) ? null : JsonUtility.FromJson<PlayerData>(SnapShot.GetRawJsonValue()).SessionID;

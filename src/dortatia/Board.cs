@@ -85,7 +85,7 @@ namespace dortatia
         public Slider starBar;
         public Sprite[] headerBackground;
         public Sprite activeStar;
-        int currentStar;
+        public int currentStar;
         //
         public Transform itemLayerMask;
         //
@@ -411,10 +411,12 @@ namespace dortatia
             }
             if (score >= star2Score && currentStar < 2)
             {
+                currentStar = 2;
                 star2.sprite = activeStar;
             }
             if (score >= star3Score && currentStar < 3)
             {
+                currentStar = 3;
                 star3.sprite = activeStar;
             }
 

@@ -52,6 +52,7 @@ namespace dortatia
         {
             base.Show();
             Board.Instance.gameOver();
+            GameManager.Instance.SaveLevelResult(GameManager.Instance.PlayingLevel, Board.Instance.currentStar);
         }
 
         public void ContinueButtonOnClick()
