@@ -113,5 +113,7 @@ public static class GameplayScene
         board.activeStar = new Sprite("Active Star", 64, 64);
         board.itemLayerMask = items.transform;
         board.conveyorEase = AnimationCurve.EaseInOut(0, 0, 1, 1);
+        Scenes.Button("Pause Button", gameUI.transform, board.pause);
+        Scenes.Button("Resume Button", gameUI.transform, board.resume);
     }
 }

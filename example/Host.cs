@@ -30,6 +30,8 @@ public static class Host
         {
             output.Write(Execute(line));
         }
+        // The input ending closes the game: it quits as Application.Quit does.
+        Application.Quit();
     }
 
     // Runs one command and returns what it prints.

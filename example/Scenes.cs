@@ -24,20 +24,21 @@ public static class Scenes
         Popup<ConnectingFacebookPopup>("Connecting Facebook Popup", null);
         Popup<ConnectSuccessPopup>("Connect Success Popup", null);
         Popup<ConnectionFailedPopup>("Connection Failed Popup", null);
+        // Only its two choices answer it: it has no close button.
         Popup<FirebaseSnapshotUiWarningPopup>("Firebase Snapshot Ui Warning Popup", (p, go) =>
         {
             Button("Keep Cloud Button", go.transform, p.KeepCloudButtonOnClick);
             Button("Keep Device Button", go.transform, p.KeepDeviceButtonOnClick);
-        });
+        }, false);
     }
 
-    // A popup prefab registered with PoolBoss under its name, with a close button.
-    public static void Popup<T>(string name, System.Action<T, GameObject> build) where T : Popup
+    // A popup prefab registered with PoolBoss under its name, with a close button unless told not.
+    public static void Popup<T>(string name, System.Action<T, GameObject> build, bool closeButton = true) where T : Popup
     {
         var prefab = Player.NewPrefab(name, typeof(RectTransform));
         var popup = prefab.AddComponent<T>();
         build?.Invoke(popup, prefab);
-        if (prefab.transform.Find("Close Button") == null)
+        if (closeButton && prefab.transform.Find("Close Button") == null)
         {
             Button("Close Button", prefab.transform, popup.CloseButtonOnClick);
         }

@@ -110,14 +110,27 @@ public class BoardTests : GameTest
         Assert.Equal((2, "0,2", 2), (saved.OpenLevel, string.Join(",", saved.LevelStars), board.currentStar));
     }
 
-    [Fact]
-    public void J12_OutOfMovesLosesALifeShowsPopupAndAddMovesResumes()
+    // A loss with a countdown running keeps its exit time (a minute ago here), so the time in the
+    // level counts; with unlimited lives it costs none.
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void J12_OutOfMovesLosesALifeShowsPopupAndAddMovesResumes(bool unlimited)
     {
+        Lives(unlimited ? 5 : 4, unlimited ? 0 : 1000, 0);
+        if (unlimited)
+        {
+            PlayerPrefs.SetString(ResourcePrefab.PrefsLifeUnlimitedEndTime, DateTime.Now.AddHours(2).ToString("o"));
+            PlayerPrefs.Save();
+        }
         var board = Level2("20oo 12o");
-        var lives = GameManager.Instance.LifeCount;
+        var game = GameManager.Instance;
+        game.LifeExitDateTime = DateTime.Now.AddMinutes(-1).ToString();
+        var (lives, timer, exit) = (game.LifeCount, game.LifeTimer, game.LifeExitDateTime);
         board.moves = 1;
         Run("swipe 1 2 2 2", "wait 4");
-        Assert.Equal(lives - 1, GameManager.Instance.LifeCount);
+        Assert.Equal((unlimited ? lives : lives - 1, timer, exit), (game.LifeCount, game.LifeTimer, game.LifeExitDateTime));
+        Assert.Contains("Life Count: " + game.LifeCount + ",", Log);
         Assert.Equal("OutOfMovePopup", Popups());
         Assert.Contains("Success: False", Log);
         Run("click Add Moves Button", "wait 1");
@@ -181,11 +194,9 @@ public class BoardTests : GameTest
         Run("swipe 2 4 1 4", "wait 4");
         Assert.Equal((false, 19), (TutorialController.Instance.showingTutorial, board.moves));
         Lay(board, "20oo 12o");
-        board.pause();
-        Run("swipe 1 2 2 2", "wait 1");
+        Run("click Pause Button", "swipe 1 2 2 2", "wait 1");
         Assert.Equal((true, 19), (board.isLock(), board.moves));
-        board.resume();
-        Run("swipe 1 2 2 2", "wait 1");
+        Run("click Resume Button", "swipe 1 2 2 2", "wait 1");
         Assert.Equal(18, board.moves);
     }
 

@@ -46,6 +46,16 @@ public abstract class GameTest : IDisposable
         File.WriteAllText(Path.Combine(Data, file), text);
     }
 
+    // Saves the lives as the game does: count, seconds left on the timer, exit time `away` s ago.
+    protected static void Lives(int count, float timer, double away)
+    {
+        PlayerPrefs.DeleteAll();
+        PlayerPrefs.SetInt(ResourcePrefab.PrefsLifeCount, count);
+        PlayerPrefs.SetFloat(ResourcePrefab.PrefsLifeTimer, timer);
+        PlayerPrefs.SetString(ResourcePrefab.PrefsExitDateTime, DateTime.Now.AddSeconds(-away).ToString());
+        PlayerPrefs.Save();
+    }
+
     // Opens a level from the map and waits until its input opens (levels past 1 need OpenLevel).
     protected Board Play(int level, int seed = 1)
     {

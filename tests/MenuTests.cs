@@ -30,16 +30,6 @@ public class MenuTests : GameTest
 
     static string Line(string start) => Host.Show().Split('\n').First(l => l.StartsWith(start)).Substring(start.Length);
 
-    // Saves the lives as the game does: count, seconds left on the timer, exit time `away` s ago.
-    static void Lives(int count, float timer, double away)
-    {
-        PlayerPrefs.DeleteAll();
-        PlayerPrefs.SetInt(ResourcePrefab.PrefsLifeCount, count);
-        PlayerPrefs.SetFloat(ResourcePrefab.PrefsLifeTimer, timer);
-        PlayerPrefs.SetString(ResourcePrefab.PrefsExitDateTime, DateTime.Now.AddSeconds(-away).ToString());
-        PlayerPrefs.Save();
-    }
-
     // Runs frame by frame until the map opens; returns the status texts the load screen showed.
     List<string> ToMap()
     {
@@ -164,6 +154,12 @@ public class MenuTests : GameTest
         Run("wait 6");
         Assert.Equal("4", Line("Life Count: "));
         Assert.StartsWith("29:5", Line("Life Time: "));
+        // The input ending quits the game, which saves the lives the restart goes on with.
+        Host.Run(new StringReader(""), TextWriter.Null);
+        Start();
+        ToMap();
+        Assert.Equal("4", Line("Life Count: "));
+        Assert.StartsWith("29:5", Line("Life Time: "));
     }
 
     [Fact]
@@ -223,9 +219,10 @@ public class MenuTests : GameTest
         Write("firebase/users/1001.json", Progress(4, "cloud"));
         Write("player-data.json", Progress(2, "device"));
         Start();
-        Run("wait 5");
+        Run("wait 5", "click Close Button");
         Assert.Equal(LoadStatus.ShowFirebaseSnapshotUiWarning, LoadManager.Instance.Status);
         Assert.Equal("FirebaseSnapshotUiWarningPopup", Line("Popups: "));
+        Assert.Contains("no active button Close Button", Log);
         Run("click " + button);
         ToMap();
         Assert.Null(Game.GetPopupObject(PopupObjectType.FirebaseSnapshotUiWarningPopup));

@@ -107,19 +107,22 @@ namespace dortatia
             yield return new WaitForSeconds(0.3f);
         }
 
-        // A lost level costs a life and starts its recovery.
+        // A lost level costs a life (none while lives are unlimited) and starts its recovery; a
+        // recovery already running keeps its exit time, so the time spent in the level counts.
         public void processLose()
         {
             GameManager gm = GameManager.Instance;
-            if (gm.LifeCount <= 0)
+            if (Utility.IsLifeUnlimited() || gm.LifeCount <= 0)
                 return;
             gm.LifeCount--;
             PlayerPrefs.SetInt(ResourcePrefab.PrefsLifeCount, gm.LifeCount);
             if (gm.LifeTimer == 0)
+            {
                 gm.LifeTimer = Utility.LifeRecoveryTime();
-            gm.LifeExitDateTime = Utility.Now().ToString();
-            PlayerPrefs.SetFloat(ResourcePrefab.PrefsLifeTimer, gm.LifeTimer);
-            PlayerPrefs.SetString(ResourcePrefab.PrefsExitDateTime, gm.LifeExitDateTime);
+                gm.LifeExitDateTime = Utility.Now().ToString();
+                PlayerPrefs.SetFloat(ResourcePrefab.PrefsLifeTimer, gm.LifeTimer);
+                PlayerPrefs.SetString(ResourcePrefab.PrefsExitDateTime, gm.LifeExitDateTime);
+            }
             PlayerPrefs.Save();
         }
     }
