@@ -291,15 +291,23 @@ public class BoardTests : GameTest
         Assert.Equal(new[] { 1500, 3000, 5000 }.Count(s => score >= s), board.currentStar);
     }
 
-    // At level 1's step 3 only (2,4)-(1,4) passes, either way round.
+    // At level 1's step 3 only (2,4)-(1,4) passes, either way round; at level 17's step 3 a swipe
+    // from (4,4) (no level 17 ships: level 1's board, repainted, stands in).
     [Theory]
-    [InlineData("1 4 2 4", true)]
-    [InlineData("2 3 1 3", false)]
-    [InlineData("2 4 2 5", false)]
-    public void LockSwipeAtTheScriptedStep(string swipe, bool passes)
+    [InlineData(1, "1 4 2 4", true)]
+    [InlineData(1, "2 3 1 3", false)]
+    [InlineData(1, "2 4 2 5", false)]
+    [InlineData(17, "4 4 4 5", true)]
+    public void LockSwipeAtTheScriptedStep(int level, string swipe, bool passes)
     {
         var board = Play(1);
-        Run("click Tutorial", "click Tutorial", "swipe " + swipe);
+        Run("click Tutorial", "click Tutorial");
+        if (level == 17)
+        {
+            GameManager.Instance.PlayingLevel = 17;
+            Lay(board, "44o 35o 25o");
+        }
+        Run("swipe " + swipe);
         Assert.Equal((passes, !passes), (board.isLock(), TutorialController.Instance.showingTutorial));
         Run("wait 4");
         Assert.Equal(passes ? 19 : 20, board.moves);

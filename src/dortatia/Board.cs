@@ -2535,7 +2535,8 @@ namespace dortatia
         private bool LockSwipe(Vector2Board p1, Vector2Board p2)
         {
             // Returns true to block the swipe. During a tutorial only the scripted pair of cells
-            // is accepted, in either order. Outside a tutorial nothing is blocked.
+            // is accepted, in either order (at level 17's step 3, any swipe from or to (4,4)).
+            // Outside a tutorial nothing is blocked.
             bool result = true;
             if (TutorialController.Instance.showingTutorial == true)
             {
@@ -2754,8 +2755,8 @@ namespace dortatia
                 }
                 else if (level == 17 && tutorialStep == 3)
                 {
-                    if ((item1.r == 4 && item1.c == 4 && item2.r == 4 && item2.c == 4)
-                        || (item1.r == 4 && item1.c == 4 && item2.r == 4 && item2.c == 4))
+                    if ((item1.r == 4 && item1.c == 4)
+                        || (item2.r == 4 && item2.c == 4))
                     {
                         result = false;
                         TutorialController.Instance.SelfDisactive();
