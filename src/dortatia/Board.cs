@@ -538,7 +538,7 @@ namespace dortatia
             }
         }
         //
-        public void spawnItem2(int c)
+        public void spawnTopItem(int c)
         {
             int r = topIdx[c];
             Transform itemObject = PoolBoss.Spawn(itemPrefab, transformBoardWorld(r + 1, c), Quaternion.identity, itemLayerMask);
@@ -1616,7 +1616,7 @@ namespace dortatia
             {
                 SoundManager.Instance.playComboSound(comboCounter - 1);
             }
-            StartCoroutine(fillItems2());
+            StartCoroutine(fillItems());
         }
         //
         // Xoa item trong match. Neu item la mot day thi xoa luon vat pham lan can.
@@ -2124,7 +2124,7 @@ namespace dortatia
         //
         // Di chuyen item xuong duoi (Gia nhu item duoc roi tu tren xuong duoi).
         //
-        public IEnumerator fillItems2()
+        public IEnumerator fillItems()
         {
             lockTouch();
             comboCounter++;
@@ -2205,11 +2205,11 @@ namespace dortatia
                 {
                     //
                     var r = topIdx[c];
-                    // Only the top playable row of each column spawns items. spawnItem2 places the
+                    // Only the top playable row of each column spawns items. spawnTopItem places the
                     // new item one row above it so it visibly drops in.
                     if (items[r, c] == null && tiles[r, c].canMove())
                     {
-                        spawnItem2(c);
+                        spawnTopItem(c);
                         
                         items[r, c].addMovePoint(transformBoardPoint(r, c), count);
                         items[r, c].setPosition(r, c);
@@ -2229,7 +2229,7 @@ namespace dortatia
                     {
                         // Move points collected above are played here all at once. The longest of
                         // them decides how long to wait before checking for cascades.
-                        float timeMoved = items[r, c].move6();
+                        float timeMoved = items[r, c].playMovePoints();
                         if (maxTimeMoved < timeMoved)
                         {
                             maxTimeMoved = timeMoved;
@@ -2364,7 +2364,7 @@ namespace dortatia
                 //shuffle items when no matches
                 hintController.shuffle();
                 yield return new WaitForSeconds(1f);
-                StartCoroutine(fillItems2());
+                StartCoroutine(fillItems());
                 hintTime = 0f;
             }
             else
@@ -2431,7 +2431,7 @@ namespace dortatia
                 maxCrushingTime += 350;
             }
             //
-            StartCoroutine(fillItems2());
+            StartCoroutine(fillItems());
         }
 
         public void pause()

@@ -132,7 +132,7 @@ namespace dortatia
 
         // Plays the queued fall: a point of pass n starts no sooner than (n - 1) cell times, so
         // the passes of Board's gravity loop show in order. Returns its seconds.
-        public float move6()
+        public float playMovePoints()
         {
             if (movePoints.Count == 0)
                 return 0f;
