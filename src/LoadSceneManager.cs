@@ -25,10 +25,9 @@ public class LoadSceneManager : MonoBehaviour
 			Application.Quit();
 		}
 
-		var tempText = LoadManager.Instance.Status.ToString();
         // Puts a space before each capital inside the enum name, so "FacebookIsLoggedIn" becomes
         // "Facebook Is Logged In".
-        StatusText.text = Regex.Replace(tempText, "([a-z])([A-Z])", "$1 $2");
+        StatusText.text = Regex.Replace(LoadManager.Instance.Status.ToString(), "([a-z])([A-Z])", "$1 $2");
 
 		// mLoadFinish makes sure the main scene is loaded only once, even though Update keeps
 		// seeing a finished status.

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.IO;
 using DarkTonic.PoolBoss;
-using Rainbow;
 using UnityEngine;
 using UnityEngine.Events;
 
@@ -218,7 +217,7 @@ namespace Rainbow
 
 		private void ShowConnectingFacebookPopup ()
 		{
-			var canvas = null as GameObject;
+			GameObject canvas = null;
 			if ((GameManager.Instance.ActiveSceneName == "Map Scene") || (GameManager.Instance.ActiveSceneName == "Main Scene"))
 			{
 				canvas = Utility.FindCanvas();
@@ -239,7 +238,7 @@ namespace Rainbow
 
 		private void ShowConnectSuccessPopup ()
 		{
-			var canvas = null as GameObject;
+			GameObject canvas = null;
             if ((GameManager.Instance.ActiveSceneName == "Map Scene") || (GameManager.Instance.ActiveSceneName == "Main Scene"))
             {
 				canvas = Utility.FindCanvas();
@@ -286,7 +285,7 @@ namespace Rainbow
 
             yield return new WaitForSeconds(0.5f);
 
-            var canvas = null as GameObject;
+            GameObject canvas = null;
 			if ((GameManager.Instance.ActiveSceneName == "Map Scene") || (GameManager.Instance.ActiveSceneName == "Main Scene"))
             {
                 canvas = Utility.FindCanvas();

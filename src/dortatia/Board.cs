@@ -198,7 +198,7 @@ namespace dortatia
             // The usable width is the camera's visible width minus 0.8 units of margin.
             float width  = Camera.main.orthographicSize * Screen.width / Screen.height * 2f - 0.8f; //Define Width
             float height = boardLocation.bounds.size.y - 4.42f; //Define
-            maxRect      = new Rect(boardLocation.bounds.center - new Vector3(width * 0.5f, height * 0.5f), new Vector2(width, boardLocation.bounds.size.y - 4.42f));
+            maxRect      = new Rect(boardLocation.bounds.center - new Vector3(width * 0.5f, height * 0.5f), new Vector2(width, height));
 
             GameObject.Find("Backdrop/Header").GetComponent<SpriteRenderer>().sprite = headerBackground[(int)GameManager.Instance.PlayingLevelType];
 
@@ -218,7 +218,7 @@ namespace dortatia
             var gameUIPanel = GameObject.Find("Game UI/Screen Overlay");
             if (gameUIPanel)
             {
-                gameUIPanel.GetComponent<RectTransform>().sizeDelta = new Vector2(windowsWidth, 1920); ;
+                gameUIPanel.GetComponent<RectTransform>().sizeDelta = new Vector2(windowsWidth, 1920);
             }
         }
 
@@ -331,11 +331,7 @@ namespace dortatia
         //
         public static Vector2 transformBoardPoint(int r, int c)
         {
-            Vector2 traform;
-            //
-            traform = new Vector2(ITEM_WIDTH * (c + 0.5f), ITEM_HEIGHT * (r + 0.5f));
-            //
-            return traform;
+            return new Vector2(ITEM_WIDTH * (c + 0.5f), ITEM_HEIGHT * (r + 0.5f));
         }
 
         public static Vector2 transformBoardWorld(int r, int c)
@@ -630,7 +626,7 @@ namespace dortatia
                 SpriteRenderer boardLocation = GameObject.Find("Backdrop/Board").GetComponent<SpriteRenderer>();
                 float newWidth = Camera.main.orthographicSize * 9 / 18 * 2f - 0.8f; //Define Width
                 float newHeight = boardLocation.bounds.size.y - 4.42f; //Define
-                maxRect = new Rect(boardLocation.bounds.center - new Vector3(newWidth * 0.5f, newHeight * 0.5f), new Vector2(newWidth, boardLocation.bounds.size.y - 4.42f));
+                maxRect = new Rect(boardLocation.bounds.center - new Vector3(newWidth * 0.5f, newHeight * 0.5f), new Vector2(newWidth, newHeight));
             }
             //
             if (width / height > maxRect.width / maxRect.height)
@@ -650,8 +646,8 @@ namespace dortatia
 
         public void createTextureMask()
         {
-            var blockWidth      = Mathf.FloorToInt(116);
-            var blockHeight     = Mathf.FloorToInt(116);
+            var blockWidth      = 116;
+            var blockHeight     = 116;
             int width           = cols * blockWidth;
             int height          = rows * blockHeight;
             var texture         = new Texture2D(width, height, TextureFormat.ARGB32, false);
