@@ -2771,9 +2771,9 @@ namespace dortatia
         /// </summary>
         private static readonly Vector2Board[] neighbour = {
                             new Vector2Board(1, 0),         // Top
-                            new Vector2Board(0, -1),        // Right
+                            new Vector2Board(0, -1),        // Left
                             new Vector2Board(-1, 0),        // Bottom
-                            new Vector2Board(0, 1),         // Left
+                            new Vector2Board(0, 1),         // Right
                         };
     }
 }
