@@ -1,5 +1,5 @@
-// The board (issue 3) through the host's Gameplay scene: one test a job (J8..J17), then the rules
-// the jobs rest on. Most run on level 2 (no tutorial) repainted with Lay.
+// The board through the host's Gameplay scene: what a player does with it, then the rules
+// it rests on. Most run on level 2 (no tutorial) repainted with Lay.
 using System;
 using System.IO;
 using System.Linq;
@@ -38,7 +38,7 @@ public class BoardTests : GameTest
     private static bool[] Empty(Board b) => Enumerable.Range(0, b.rows * b.cols).Select(i => b.tiles[i / b.cols, i % b.cols].canMove() && b.items[i / b.cols, i % b.cols] == null).ToArray();
 
     [Fact]
-    public void J8_LevelFillsWithoutMatchWithAMoveAndOpensInputAfter3_5s()
+    public void LevelFillsWithoutMatchWithAMoveAndOpensInputAfter3_5s()
     {
         Start(3);
         Run("wait 3", "click Level 1", "click Play Button");
@@ -59,7 +59,7 @@ public class BoardTests : GameTest
     }
 
     [Fact]
-    public void J9_MatchScoresCostsAMoveAndCascadesWithCombo_NoMatchSwapsBackFree()
+    public void MatchScoresCostsAMoveAndCascadesWithCombo_NoMatchSwapsBackFree()
     {
         var board = Level2("20oo 12o 30g 40g");
         var a = board.items[5, 5];
@@ -74,7 +74,7 @@ public class BoardTests : GameTest
     }
 
     [Fact]
-    public void J10_SwappingTwoStripedSetsOffBoth()
+    public void SwappingTwoStripedSetsOffBoth()
     {
         var board = Level2("");
         board.items[3, 5].change(board.items[3, 5].type, Item.Special.STRIPED_H, 0);
@@ -89,7 +89,7 @@ public class BoardTests : GameTest
     }
 
     [Fact]
-    public void J11_TargetsMetGiveWinMessageBonusMovesWinPopupAndOneSuccessLine()
+    public void TargetsMetGiveWinMessageBonusMovesWinPopupAndOneSuccessLine()
     {
         // Five red triples already, and the swipe makes row 1's, beside both honey cells.
         var board = Level2("12o 13r 15r 24r 30rrr 35rrr 50rrr 54rrr 74rrr", false);
@@ -115,7 +115,7 @@ public class BoardTests : GameTest
     [Theory]
     [InlineData(false)]
     [InlineData(true)]
-    public void J12_OutOfMovesLosesALifeShowsPopupAndAddMovesResumes(bool unlimited)
+    public void OutOfMovesLosesALifeShowsPopupAndAddMovesResumes(bool unlimited)
     {
         Lives(unlimited ? 5 : 4, unlimited ? 0 : 1000, 0);
         if (unlimited)
@@ -138,7 +138,7 @@ public class BoardTests : GameTest
     }
 
     [Fact]
-    public void J13_NoMoveShowsNoMatchesAndShufflesThenIdleHintPulsesAMove()
+    public void NoMoveShowsNoMatchesAndShufflesThenIdleHintPulsesAMove()
     {
         var board = Level2("");
         board.addMoreMove(0);
@@ -154,7 +154,7 @@ public class BoardTests : GameTest
     }
 
     [Fact]
-    public void J14_HammerCrushesTheTappedCellAndAnalyticsNameIt()
+    public void HammerCrushesTheTappedCellAndAnalyticsNameIt()
     {
         var board = Play(2);
         Run("click Hammer Button", "tap 3 3");
@@ -166,7 +166,7 @@ public class BoardTests : GameTest
     }
 
     [Fact]
-    public void J15_Level2PresetsHoneyHiddenItemAndConveyor()
+    public void Level2PresetsHoneyHiddenItemAndConveyor()
     {
         var board = Play(2);
         Assert.Equal((Item.Type.GREEN, Item.Type.BEE), (board.items[2, 6].type, board.items[4, 1].type));
@@ -184,7 +184,7 @@ public class BoardTests : GameTest
     }
 
     [Fact]
-    public void J16_TutorialLocksSwipesUntilItsScriptedOneAndPauseLocksInput()
+    public void TutorialLocksSwipesUntilItsScriptedOneAndPauseLocksInput()
     {
         var board = Play(1);
         Run("swipe 2 4 1 4");
@@ -201,7 +201,7 @@ public class BoardTests : GameTest
     }
 
     [Fact]
-    public void J17_TextureMaskIsAPngOfTheBoardSize()
+    public void TextureMaskIsAPngOfTheBoardSize()
     {
         var board = Play(2);
         board.createTextureMask();

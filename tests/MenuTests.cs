@@ -1,4 +1,4 @@
-// The load screen, the map, lives and the loading scene (issue 2: jobs J1-J7 and their rules),
+// The load screen, the map, lives and the loading scene,
 // driven through the host as a player would.
 using System;
 using System.Collections.Generic;
@@ -49,7 +49,7 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void J1_NoAccount_NotLoggedInThenMap_EscapeQuits()
+    public void NoAccount_NotLoggedInThenMap_EscapeQuits()
     {
         Start();
         Run("key Escape");
@@ -59,7 +59,7 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void J2_SignedIn_WalksTheChainAndReadsFriends()
+    public void SignedIn_WalksTheChainAndReadsFriends()
     {
         SignIn();
         Write("firebase/users/1002.json", Progress(3, "b"));
@@ -73,7 +73,7 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void J3_GraphError_LogsOutOfBothAndOpensTheMap()
+    public void GraphError_LogsOutOfBothAndOpensTheMap()
     {
         SignIn("Graph is down");
         Start();
@@ -84,7 +84,7 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void J4_Map_LevelsStarsAvatars_OneTweenPerAvatarAfterHandleLevelUi()
+    public void Map_LevelsStarsAvatars_OneTweenPerAvatarAfterHandleLevelUi()
     {
         SignIn();
         Write("player-data.json", "{\"SessionID\":\"s\",\"OpenLevel\":2,\"LevelStars\":[3,2]}");
@@ -109,7 +109,7 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void J5_LevelOpensItsTargetPopup_PlayGoesToLoadingScene()
+    public void LevelOpensItsTargetPopup_PlayGoesToLoadingScene()
     {
         Write("player-data.json", Progress(1));
         Start();
@@ -122,7 +122,7 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void J6_LoadingSceneLoadsGameplayAndLogsItsTime()
+    public void LoadingSceneLoadsGameplayAndLogsItsTime()
     {
         Start();
         Run("wait 3", "click Level 1", "click Play Button", "wait 3");
@@ -132,7 +132,7 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void J7_FirstRun_FullLives_NoAskButton()
+    public void FirstRun_FullLives_NoAskButton()
     {
         Start();
         ToMap();
@@ -143,7 +143,7 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void J7_CountdownEndGivesALife_AskButtonOpensPopup()
+    public void CountdownEndGivesALife_AskButtonOpensPopup()
     {
         Lives(3, 5, 0);
         Start();
@@ -163,7 +163,7 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void J7_UnlimitedLives_ShowHoursMinutesSeconds()
+    public void UnlimitedLives_ShowHoursMinutesSeconds()
     {
         PlayerPrefs.DeleteAll();
         PlayerPrefs.SetString(ResourcePrefab.PrefsLifeUnlimitedEndTime, DateTime.Now.AddSeconds(3725).ToString("o"));
